@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using System.Reflection;
 using Microsoft.Win32;
 using WindowsControlLibrary;
-using WindowsControlLibrary.Data;
+using DatabaseLibrary;
 using Mandanten;
 
 
@@ -481,9 +481,9 @@ namespace FENVITO_Client_Update
                                         , MessageBoxButtons.OK, MessageBoxIcon.Error);
                         else
                         {
-                            // Started as ".\\<name>" with the Updater folder as working directory.
+                            // Started by its full path with the Updater folder as working directory.
                             // This process then exits with code 0.
-                            ProcessStartInfo psi = new ProcessStartInfo(".\\" + Path.GetFileName(upd), sb.ToString());
+                            ProcessStartInfo psi = new ProcessStartInfo(System.Windows.Forms.Application.StartupPath + "\\" + upd, sb.ToString());
                             psi.WorkingDirectory = System.Windows.Forms.Application.StartupPath + '\\' + Path.GetDirectoryName(upd);
                             psi.WindowStyle = ProcessWindowStyle.Normal;
 
