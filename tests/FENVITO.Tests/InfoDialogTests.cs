@@ -8,12 +8,12 @@ namespace FENVITO.Tests
     public class InfoDialogTests
     {
         /// <summary>
-        /// Presses a key in the first window whose caption matches, once it shows (xdotool, under Xvfb).
+        /// Presses a key in the first visible window whose caption matches, once it shows (xdotool).
         /// </summary>
         internal static Process PressKey(string caption, string key)
         {
-            return Process.Start(new ProcessStartInfo("xdotool",
-                "search --sync --name \"" + caption + "\" sleep 1 key --window %1 " + key) { UseShellExecute = false });
+            return Process.Start(new ProcessStartInfo("xdotool", "search --sync --onlyvisible --name \"" + caption + "\" sleep 1 key --window %1 " + key)
+                { UseShellExecute = false });
         }
 
         [Theory]
@@ -32,6 +32,8 @@ namespace FENVITO.Tests
                 Assert.Equal(expected, dialog.ShowDialog());
                 xdotool.WaitForExit();
             }
+            // Takes the closed dialog off the screen, where later tests look for windows of the same caption.
+            Application.DoEvents();
         }
     }
 }
