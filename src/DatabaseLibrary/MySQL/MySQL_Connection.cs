@@ -64,7 +64,11 @@ namespace DatabaseLibrary.MySQL
             }
             state = ConnectionState.Open;
             ConnectionID = ReconnectionID = Convert.ToInt32(CPrototypes.mysql_thread_id(handle));
-            ts = (DateTime)new MySQL_Command("SELECT NOW()", this).ExecuteScalar() - DateTime.Now;
+            using (IDataReader reader = new MySQL_Command("SELECT NOW()", this).ExecuteReader())
+            {
+                reader.Read();
+                ts = (DateTime)reader.GetValue(0) - DateTime.Now;
+            }
         }
 
         /// <summary>
@@ -93,6 +97,10 @@ namespace DatabaseLibrary.MySQL
 
         internal override string Escape(string text)
         {
+            if (handle == null)
+            {
+                throw new Exception(ErrMsg.NOT_CONNECTED);
+            }
             byte[] from = CPrototypes.Latin1.GetBytes(text);
             byte[] to = new byte[from.Length * 2 + 1];
             ulong length = CPrototypes.mysql_real_escape_string(handle, to, from, (ulong)from.Length);
