@@ -32,7 +32,6 @@ namespace DatabaseLibrary.MySQL
         private readonly string database;
         private readonly string user;
         private readonly string password;
-        private ConnectionState state = ConnectionState.Closed;
 
         public MySQL_Connection(string Server, uint Port, string Database, string User, string Password)
         {
@@ -46,7 +45,10 @@ namespace DatabaseLibrary.MySQL
         public string Server { get { return server; } }
         public uint Port { get { return port; } }
         public string Database { get { return database; } }
-        public override ConnectionState State { get { return state; } }
+        public override ConnectionState State
+        {
+            get { return handle != null ? ConnectionState.Open : ConnectionState.Closed; }
+        }
 
         public void Open()
         {
@@ -62,7 +64,6 @@ namespace DatabaseLibrary.MySQL
                 Close();
                 throw new FenvitoException(ErrMsg.NOT_CONNECTED + strError, LastError, DB_EXCEPTIONS.UnknownException);
             }
-            state = ConnectionState.Open;
             ConnectionID = ReconnectionID = Convert.ToInt32(CPrototypes.mysql_thread_id(handle));
             using (IDataReader reader = new MySQL_Command("SELECT NOW()", this).ExecuteReader())
             {
@@ -87,7 +88,6 @@ namespace DatabaseLibrary.MySQL
                 CPrototypes.mysql_close(handle);
                 handle = null;
             }
-            state = ConnectionState.Closed;
         }
 
         public void Dispose()
