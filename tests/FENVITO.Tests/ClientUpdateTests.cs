@@ -67,6 +67,13 @@ namespace FENVITO.Tests
                     {
                         Process xdotool = InfoDialogTests.PressKey(captionsAndKeys[i], captionsAndKeys[i + 1]);
                         Finish(xdotool, 30000, "no window " + captionsAndKeys[i]);
+                        // A key that came before the window took keys is pressed again while the window stays.
+                        for (int again = 0; again < 5 && xdotool.ExitCode == 0; again++)
+                        {
+                            Thread.Sleep(1000);
+                            xdotool = InfoDialogTests.PressKey(captionsAndKeys[i], captionsAndKeys[i + 1], false);
+                            Finish(xdotool, 30000, "xdotool does not end");
+                        }
                     }
                 }
                 finally

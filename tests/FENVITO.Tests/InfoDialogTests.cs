@@ -8,12 +8,13 @@ namespace FENVITO.Tests
     public class InfoDialogTests
     {
         /// <summary>
-        /// Presses a key in the first visible window whose caption matches, once it shows (xdotool).
+        /// Presses a key in the first visible window whose caption matches, once it shows (xdotool); with
+        /// wait false only where one shows now (exit code 1 where none does).
         /// </summary>
-        internal static Process PressKey(string caption, string key)
+        internal static Process PressKey(string caption, string key, bool wait = true)
         {
-            return Process.Start(new ProcessStartInfo("xdotool", "search --sync --onlyvisible --name \"" + caption + "\" sleep 1 key --window %1 " + key)
-                { UseShellExecute = false });
+            return Process.Start(new ProcessStartInfo("xdotool", "search " + (wait ? "--sync " : "") + "--onlyvisible --name \""
+                + caption + "\" sleep 1 key --window %1 " + key) { UseShellExecute = false });
         }
 
         [Theory]
