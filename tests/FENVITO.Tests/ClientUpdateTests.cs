@@ -14,7 +14,7 @@ namespace FENVITO.Tests
     /// fresh registry, so fenvito.reg is imported) and its own program folder with the stand-ins, which is
     /// version 1.2.3.4.
     /// </summary>
-    public class ClientUpdateTests
+    public class ClientUpdateTests : IDisposable
     {
         private static readonly string bin = AppDomain.CurrentDomain.BaseDirectory;
         private const string Dialog = "^FENVITO Aktualisierung$";
@@ -34,6 +34,11 @@ namespace FENVITO.Tests
             {
                 File.Copy(Path.Combine(bin, "FenvitoStub.exe"), Path.Combine(dir, name));
             }
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
         }
 
         /// <summary>
