@@ -72,6 +72,20 @@ namespace FENVITO.Tests
         }
 
         [Fact]
+        public void ExecuteScalar_FreesTheStoredResult()
+        {
+            // Each result holds 10000 rows of 1000 bytes on the client, of which ExecuteScalar reads one value.
+            string sql = "SELECT REPEAT('x', 1000) FROM seq_1_to_10000";
+            Command(sql).ExecuteScalar();
+            long before = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
+            for (int i = 0; i < 30; i++)
+            {
+                Assert.Equal(new string('x', 1000), Command(sql).ExecuteScalar());
+            }
+            Assert.True(System.Diagnostics.Process.GetCurrentProcess().WorkingSet64 - before < 100L << 20);
+        }
+
+        [Fact]
         public void WrongStatementKind_Throws()
         {
             CreateTable();

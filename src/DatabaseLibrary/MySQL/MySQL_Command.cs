@@ -787,11 +787,13 @@ namespace DatabaseLibrary.MySQL
         /// </summary>
         public object ExecuteScalar()
         {
-            System.Data.IDataReader dr = (MySQL_DataReader)this._ExecuteReader();
-            if (dr != null)
+            using (System.Data.IDataReader dr = (MySQL_DataReader)this._ExecuteReader())
             {
-                dr.Read();
-                return dr.GetValue(0);
+                if (dr != null)
+                {
+                    dr.Read();
+                    return dr.GetValue(0);
+                }
             }
             return null;
         }
