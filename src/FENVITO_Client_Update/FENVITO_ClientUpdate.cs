@@ -163,6 +163,8 @@ namespace FENVITO_Client_Update
                     keys.Add("aHostname_IP");
                     vals.Add(regMandSys.GetValue("Server", "").ToString());
                 }
+                regMandSys.Close();
+                regMand.Close();
 
                 bool mand = false;
 
@@ -187,7 +189,12 @@ namespace FENVITO_Client_Update
                 }
 
                 //// Versionskontrolle ////
-                UpdateCheck();
+                // Without a matching tenant there is no version to check: the tenant start is
+                // given up and FENVITO-Avenue.exe starts, as when an update is declined.
+                if (mand)
+                    UpdateCheck();
+                else
+                    StarteFenvitoAvenue(null, true);
             }
             catch (Exception ex)
             {
@@ -293,9 +300,10 @@ namespace FENVITO_Client_Update
                 }
             }
 
-            // With "0" the method returns, and Start exits without launching the client.
+            // With "0" the client starts without the version check.
             if (usezp != "1")
             {
+                StarteFenvitoAvenue("-S" + Process.GetCurrentProcess().Id, false);
                 return;
             }
 
@@ -737,6 +745,7 @@ namespace FENVITO_Client_Update
                 if (regKey != null)
                 {
                     value = regKey.GetValue(valueName, defaultValue);
+                    regKey.Close();
                 }
                 return value;
             }

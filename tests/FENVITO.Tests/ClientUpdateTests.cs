@@ -124,12 +124,16 @@ namespace FENVITO.Tests
         }
 
         [Fact]
-        public void WrongHost_StillFindsTenantNamedByM()
+        public void WrongHost_StillFindsTenantNamedByM_UnknownTenantStartsAvenue()
         {
             AddTenant("1.2.3.4", "1.2.3");
             int pid;
             Assert.Equal(0, Run(new[] { "-m" + db, "-hnohost" }, out pid));
             Assert.Equal(new[] { "FENVITO_Main.exe\t-O\t-X\t-m" + db + "\t-hnohost\t-S" + pid }, Started());
+
+            File.Delete(Path.Combine(dir, "started.txt"));
+            Assert.Equal(0, Run(new[] { "-mnosuch" }, out pid));
+            Assert.Equal(new[] { "FENVITO-Avenue.exe\t-O\t-X\t-mnosuch" }, Started());
         }
 
         [Fact]
@@ -162,14 +166,14 @@ namespace FENVITO.Tests
         }
 
         [Fact]
-        public void UpdaterOff_StartsNothing()
+        public void UpdaterOff_StartsMainWithoutCheck()
         {
             string reg = Path.Combine(dir, "fenvito.reg");
             File.WriteAllText(reg, File.ReadAllText(reg).Replace("\"Aktiv\"=dword:00000001", "\"Aktiv\"=dword:00000000"));
-            AddTenant("1.2.3.4", "1.2.3");
+            AddTenant("1.2.4", "1.2.4");
             int pid;
             Assert.Equal(0, Run(new[] { "-m" + db }, out pid));
-            Assert.Empty(Started());
+            Assert.Equal(new[] { "FENVITO_Main.exe\t-O\t-X\t-m" + db + "\t-S" + pid }, Started());
         }
 
         [Fact]
