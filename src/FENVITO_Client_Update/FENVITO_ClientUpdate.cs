@@ -370,7 +370,7 @@ namespace FENVITO_Client_Update
                 // tritt bei gleicher Client- und Mandantenversion ein
                 StarteFenvitoAvenue(OptArgu,false);
 
-                Environment.ExitCode = (int)0;
+                Environment.ExitCode = 0;
                 return;
             }
             else
@@ -392,7 +392,7 @@ namespace FENVITO_Client_Update
                     Frage += Translate("Um mit dem Mandant '{0}' weiter arbeiten zu können, müssen Sie ihre Version aktualisieren.\r"
                                      + "\rSoll die Anwendung automatisch aktualisiert werden?",
                                       zdtMandanten.GetString("aName"));
-                    InfoDialog aufrage = new InfoDialog(Frage, true, updateStatus == Status.Downgrade ? true : false);
+                    InfoDialog aufrage = new InfoDialog(Frage, true, updateStatus == Status.Downgrade);
                     
                     this.Hide();
 
@@ -404,7 +404,7 @@ namespace FENVITO_Client_Update
                     if (res == DialogResult.No) // Abbruch! MandantenStart abbrechen
                     {
                         StarteFenvitoAvenue(null,true);
-                        Environment.ExitCode = (int)1;
+                        Environment.ExitCode = 1;
                         return;
                     }
                 }
@@ -424,13 +424,13 @@ namespace FENVITO_Client_Update
                     // code 0.
                     if (res == DialogResult.Cancel)
                     {
-                        Environment.ExitCode = (int)2;
+                        Environment.ExitCode = 2;
                         return;
                     }
                     if (res == DialogResult.No)
                     {
                         StarteFenvitoAvenue(null, true);
-                        Environment.ExitCode = (int)0;
+                        Environment.ExitCode = 0;
                         return;
                     }
                 }
@@ -504,7 +504,7 @@ namespace FENVITO_Client_Update
                         MessageBox.Show(Translate("Es ist ein Fehler während der Aktualisierung aufgetreten.\r"
                                                 + "Bitte wenden Sie sich an ihren Systemadministrator.\r\r({0})", ex.Message)
                                         , Translate("Fehler"), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        Environment.ExitCode = (int)9;
+                        Environment.ExitCode = 9;
                     }
                 }
             }

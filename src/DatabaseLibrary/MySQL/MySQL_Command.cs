@@ -167,7 +167,7 @@ namespace DatabaseLibrary.MySQL
 
         public MySQL_DataReader ExecuteReaderEx()
         {
-            return ((MySQL_DataReader)this._ExecuteReader());
+            return this._ExecuteReader();
         }
 
         private unsafe MySQL_DataReader _ExecuteReader()
@@ -398,7 +398,7 @@ namespace DatabaseLibrary.MySQL
 
         public int ExecuteNonQuery()
         {
-            return (int)this._ExecuteNonQuery();
+            return this._ExecuteNonQuery();
         }
 
         /// <summary>
@@ -771,7 +771,7 @@ namespace DatabaseLibrary.MySQL
 
         public System.Data.IDataReader ExecuteReader()
         {
-            return (MySQL_DataReader)this._ExecuteReader();
+            return this._ExecuteReader();
         }
 
         /// <summary>
@@ -787,7 +787,7 @@ namespace DatabaseLibrary.MySQL
         /// </summary>
         public object ExecuteScalar()
         {
-            using (System.Data.IDataReader dr = (MySQL_DataReader)this._ExecuteReader())
+            using (System.Data.IDataReader dr = this._ExecuteReader())
             {
                 if (dr != null)
                 {
