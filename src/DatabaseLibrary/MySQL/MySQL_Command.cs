@@ -61,7 +61,7 @@ namespace DatabaseLibrary.MySQL
                         server=="db.corp.example" || 
                         logSlowQueries=="1"))
                     {
-                        FileStream sw2 = null;
+                        FileStream logStream = null;
                         // Tries file suffixes 1 to 9. FileShare.Read means a file already open for
                         // writing elsewhere fails, and the next suffix is tried. A failure on
                         // suffix 9 is rethrown to the outer catch. Append mode lets repeat runs on
@@ -70,7 +70,7 @@ namespace DatabaseLibrary.MySQL
                         {
                             try
                             {
-                                sw2 =
+                                logStream =
                                     new FileStream(
                                         System.IO.Path.GetTempPath() + "ZpAv_Log_" + DateTime.Now.ToString("yyyy-MM-dd") + "_" + n + ".txt", FileMode.Append, FileAccess.Write, FileShare.Read);
                                 break;
@@ -83,7 +83,7 @@ namespace DatabaseLibrary.MySQL
                                 }
                             }
                         }  
-                        sw = new System.IO.StreamWriter(sw2);
+                        sw = new System.IO.StreamWriter(logStream);
                         sw.AutoFlush = true;
                         sw.WriteLine("--- " + DateTime.Now.Add(DatabaseLibrary.MySQL.MySQL_Connection.ts).ToString() + " ---");
                     }
@@ -179,10 +179,9 @@ namespace DatabaseLibrary.MySQL
                 Trace.WriteLine("Not connected.", "MySQL");
                 throw new Exception(ErrMsg.NOT_CONNECTED);
             }
-            Stopwatch x = null;
+            Stopwatch stopWatch = null;
 
-            DateTime y1111 = DateTime.Now;
-            long ticks1 = y1111.Ticks;
+            long ticks1 = DateTime.Now.Ticks;
             long ticks2 = 0;
             long ticks3 = 0;
             long ticks4 = 0;
@@ -252,8 +251,7 @@ namespace DatabaseLibrary.MySQL
                 int errorChecker = 0;
                 do
                 {
-                    DateTime y = DateTime.Now;
-                    ticks2 = y.Ticks;
+                    ticks2 = DateTime.Now.Ticks;
 
                     // send mysql-querystring
                     if (CPrototypes.mysql_real_query(connection.handle, query, (uint)query.Length) == 0)
@@ -263,8 +261,7 @@ namespace DatabaseLibrary.MySQL
                     else
                     {
                         
-                        DateTime y2 = DateTime.Now;
-                        ticks3 = y2.Ticks;
+                        ticks3 = DateTime.Now.Ticks;
                         string strError = connection.GetMySqlError();
                         if (connection.bSQL_Debug)
                         {
@@ -327,17 +324,14 @@ namespace DatabaseLibrary.MySQL
                     }
                 }
                 while (true);
-                DateTime yStart = DateTime.Now;
-                ticks3 = yStart.Ticks;
+                ticks3 = DateTime.Now.Ticks;
                 // mysql_store_result returns null both for statements without a result set and on
                 // error, so errno and the field count are checked below to tell them apart.
                 void* res_ptr = CPrototypes.mysql_store_result(connection.handle);
-                DateTime y3 = DateTime.Now;
-                ticks4 = y3.Ticks;
+                ticks4 = DateTime.Now.Ticks;
                 if ((ulong)res_ptr != 0)
                 {
-                    MySQL_DataReader mysqlsqlDataReader = new MySQL_DataReader(res_ptr, connection, this);
-                    return mysqlsqlDataReader;
+                    return new MySQL_DataReader(res_ptr, connection, this);
                 }
                 if (CPrototypes.mysql_errno(connection.handle) != 0)
                 {
@@ -392,7 +386,7 @@ namespace DatabaseLibrary.MySQL
             {
                 // Runs in finally so that slow statements that fail are profiled too. Phase ticks
                 // not reached stay 0.
-                Profiler(query, x, ticks1, ticks2, ticks3, ticks4);
+                Profiler(query, stopWatch, ticks1, ticks2, ticks3, ticks4);
             }
         }
 
@@ -407,9 +401,9 @@ namespace DatabaseLibrary.MySQL
         /// </summary>
         private void Profiler(string Query, Stopwatch StopWatch, long ticks1, long ticks2, long ticks3, long ticks4)
         {
-            bool tmpB = DatabaseLibrary.Misc.Log.LoggerOffline;
+            bool loggerOffline = DatabaseLibrary.Misc.Log.LoggerOffline;
 
-            if (sw == null && tmpB)
+            if (sw == null && loggerOffline)
             {
                 return;
             }
@@ -421,19 +415,17 @@ namespace DatabaseLibrary.MySQL
                     StopWatch.Stop();
                 }
 
-                DateTime y111112 = DateTime.Now;
-                long tracVal2 = y111112.Ticks - ticks1;
-                long tracVal = tracVal2 / TimeSpan.TicksPerMillisecond;
-                if (tracVal > 3000)
+                long elapsedTicks = DateTime.Now.Ticks - ticks1;
+                long elapsedMs = elapsedTicks / TimeSpan.TicksPerMillisecond;
+                if (elapsedMs > 3000)
                 {
-                    long millisecPerTick = 10000;
                     // The three phases in ms are: before sending (debug output and ping), sending
                     // the query, and storing the result. For example, ticks1=0, ticks2=20000,
                     // ticks3=31000000, ticks4=31500000 gives {3150,2,3098,50} at 10000 ticks per
                     // ms.
-                    long val1 = (ticks2 - ticks1) / millisecPerTick;
-                    long val2 = (ticks3 - ticks2) / millisecPerTick;
-                    long val3 = (ticks4 - ticks3) / millisecPerTick;
+                    long val1 = (ticks2 - ticks1) / TimeSpan.TicksPerMillisecond;
+                    long val2 = (ticks3 - ticks2) / TimeSpan.TicksPerMillisecond;
+                    long val3 = (ticks4 - ticks3) / TimeSpan.TicksPerMillisecond;
 
 
                     int l = query.Length;
@@ -453,12 +445,12 @@ namespace DatabaseLibrary.MySQL
                         connection.ConnectionID);
 
                     // The start time is now plus MySQL_Connection.ts, minus the elapsed ticks.
-                    DateTime startTime = DateTime.Now.Add(MySQL_Connection.ts).Subtract(new TimeSpan(tracVal2));
+                    DateTime startTime = DateTime.Now.Add(MySQL_Connection.ts).Subtract(new TimeSpan(elapsedTicks));
                     // The temp file's name already carries the date, so time only is written
                     // there; the application logger gets the full timestamp.
-                    string result = startTime.ToString(tmpB ? "HH:mm:ss.fff" : "yyyy-MM-ddTHH:mm:ss.fff") + " {" + tracVal + "," + val1 + "," + val2 + "," + val3 + "} " + connString + qs;
+                    string result = startTime.ToString(loggerOffline ? "HH:mm:ss.fff" : "yyyy-MM-ddTHH:mm:ss.fff") + " {" + elapsedMs + "," + val1 + "," + val2 + "," + val3 + "} " + connString + qs;
 
-                    if (tmpB)
+                    if (loggerOffline)
                     {
                         Trace.WriteLine(result, "SQL_Prf");
                         sw.WriteLine(result);
@@ -473,7 +465,7 @@ namespace DatabaseLibrary.MySQL
             catch (Exception e)
             {
 
-                if (tmpB)
+                if (loggerOffline)
                 {
                     try
                     {
@@ -502,9 +494,7 @@ namespace DatabaseLibrary.MySQL
         /// </summary>
         private unsafe void Stamp_n_Ping()
         {
-            DateTime y2 = DateTime.Now;
-            TimeSpan t = y2.Subtract(timestamp);
-            double d = t.TotalSeconds;
+            double d = DateTime.Now.Subtract(timestamp).TotalSeconds;
             if (d > TIMEOUT_FOR_PING)
             {
                 int error;
@@ -548,12 +538,12 @@ namespace DatabaseLibrary.MySQL
                 throw new Exception(ErrMsg.NOT_CONNECTED);
             }
 
-            int qlen21 = query.Length;
+            int queryLength = query.Length;
             // Data-changing statements are recognised by their first word within the first 10
             // characters. Trimming happens after cutting, so leading blanks use up that prefix: "
             // TRUNCATE t" becomes "TRUNCAT" and is not counted. The trailing space in each keyword
             // must also fall inside the 10 characters.
-            string qq = query.Substring(0, qlen21<10?qlen21:10).ToUpper().TrimStart(trimmy);
+            string qq = query.Substring(0, queryLength<10?queryLength:10).ToUpper().TrimStart(trimmy);
             if (qq.StartsWith("INSERT ") ||
                 qq.StartsWith("DELETE ") ||
                 qq.StartsWith("REPLACE ") ||
@@ -567,9 +557,8 @@ namespace DatabaseLibrary.MySQL
                 inTransactionDataChangeCmd_Counter++;
             }
 
-            Stopwatch x = null;
-            DateTime y1111 = DateTime.Now;
-            long ticks1 = y1111.Ticks;
+            Stopwatch stopWatch = null;
+            long ticks1 = DateTime.Now.Ticks;
             long ticks2 = 0;
             long ticks3 = 0;
             long ticks4 = 0;
@@ -579,7 +568,7 @@ namespace DatabaseLibrary.MySQL
 
                 if (connection.bSQL_Debug)
                 {
-                    int orig = qlen21;
+                    int orig = queryLength;
                     int len = orig;
                     // Same truncation as the reader path, but the blob limit and check window are
                     // 100 chars here.
@@ -634,14 +623,13 @@ namespace DatabaseLibrary.MySQL
 
                 Stamp_n_Ping();
 
-                DateTime y2 = DateTime.Now;
-                ticks2 = y2.Ticks;
+                ticks2 = DateTime.Now.Ticks;
 
                 int errorCode = CPrototypes.mysql_real_query(connection.handle, query, (uint)query.Length);
                 if (errorCode != 0)
                 {
-                    DateTime y2111 = DateTime.Now;
-                    ticks3 = y2111.Ticks; string strError = connection.GetMySqlError();
+                    ticks3 = DateTime.Now.Ticks;
+                    string strError = connection.GetMySqlError();
                     if (connection.bSQL_Debug)
                     {
                         Trace.WriteLine("Error: " + strError, "SQL");
@@ -650,11 +638,9 @@ namespace DatabaseLibrary.MySQL
                 }
 
 
-                DateTime y3 = DateTime.Now;
-                ticks3 = y3.Ticks;
+                ticks3 = DateTime.Now.Ticks;
                 void* res_ptr = CPrototypes.mysql_store_result(connection.handle);
-                DateTime y4 = DateTime.Now;
-                ticks4 = y4.Ticks;
+                ticks4 = DateTime.Now.Ticks;
                 // A non-query that produced a result set is rejected. The result is freed first so
                 // no stored result stays pending on the handle.
                 if ((ulong)res_ptr != 0)
@@ -721,7 +707,7 @@ namespace DatabaseLibrary.MySQL
             }
             finally
             {
-                Profiler(query, x,ticks1,ticks2,ticks3,ticks4);
+                Profiler(query, stopWatch,ticks1,ticks2,ticks3,ticks4);
             }
         }
         /// <summary>
