@@ -309,8 +309,8 @@ namespace FENVITO_Client_Update
 
 
             // sind die Versionen gleich?
-            Assembly thisAssembly = Assembly.ReflectionOnlyLoadFrom(System.Windows.Forms.Application.StartupPath + "\\FENVITO_Main.exe");
-            Version ver = thisAssembly.GetName().Version;
+            Assembly clientAssembly = Assembly.ReflectionOnlyLoadFrom(System.Windows.Forms.Application.StartupPath + "\\FENVITO_Main.exe");
+            Version ver = clientAssembly.GetName().Version;
             string.Format(Mandant.VersionFormatString, ver.Major, ver.Minor, ver.Build);
             clvers = ver.Major * 1000000 + ver.Minor * 10000 + ver.Build * 100 + ver.Revision;	// Spec.Vers. Main
             clmin = clvers - ver.Revision + 1;		// Update aller Hotfixes, Kundenabhängigkeit!
